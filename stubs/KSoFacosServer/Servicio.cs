@@ -8,7 +8,8 @@ using Mono.Data.Sqlite;
 
 namespace KSoFacosServer
 {
-    [ServiceBehavior(InstanceContextMode = InstanceContextMode.PerSession)]
+    // Mono sends a FaultException's own text to the client only with IncludeExceptionDetailInFaults.
+    [ServiceBehavior(InstanceContextMode = InstanceContextMode.PerSession, IncludeExceptionDetailInFaults = true)]
     public class Servicio : IKSoFacosWCF
     {
         private readonly SqliteConnection conexion = ((Servidor)OperationContext.Current.Host).Conexion;

@@ -15,7 +15,9 @@ namespace KSoFacosServer
 
         private Servidor(string archivo) : base(typeof(Servicio))
         {
-            Conexion = new SqliteConnection("Data Source=" + archivo + ";Version=3");
+            // Enlist=N: Mono's WCF leaves an ambient transaction on the thread that opens a host,
+            // and a connection enlisted in it would never commit.
+            Conexion = new SqliteConnection("Data Source=" + archivo + ";Version=3;Enlist=N");
             Conexion.Open();
             using (var cmd = new SqliteCommand("SELECT COUNT(*) FROM sqlite_master WHERE type = 'table'", Conexion))
             {
