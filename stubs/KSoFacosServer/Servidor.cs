@@ -2,6 +2,7 @@
 using System;
 using System.IO;
 using System.ServiceModel;
+using System.Threading;
 using KactusDiscovery;
 using KSoFacosBD.ServiceReference;
 using Mono.Data.Sqlite;
@@ -15,10 +16,12 @@ namespace KSoFacosServer
 
         private Servidor(string archivo) : base(typeof(Servicio))
         {
-            // Enlist=N: Mono's WCF leaves an ambient transaction on the thread that opens a host,
-            // and a connection enlisted in it would never commit.
-            Conexion = new SqliteConnection("Data Source=" + archivo + ";Version=3;Enlist=N");
-            Conexion.Open();
+            Conexion = new SqliteConnection("Data Source=" + archivo + ";Version=3");
+            // Mono's WCF leaves a TransactionScope on the thread that opens a host or a channel; a
+            // connection opened there would join it and never commit, so it opens on a new thread.
+            var abrir = new Thread(Conexion.Open);
+            abrir.Start();
+            abrir.Join();
             using (var cmd = new SqliteCommand("SELECT COUNT(*) FROM sqlite_master WHERE type = 'table'", Conexion))
             {
                 if (Convert.ToInt32(cmd.ExecuteScalar()) > 0) return;
@@ -55,7 +58,7 @@ namespace KSoFacosServer
             {
                 Console.WriteLine("Escuchando en net.tcp://localhost:{0}/IKSoFacosWCF ({1})", puerto, archivo);
                 // Without a console (started in the background) it runs until it is killed.
-                if (Console.ReadLine() == null) System.Threading.Thread.Sleep(System.Threading.Timeout.Infinite);
+                if (Console.ReadLine() == null) Thread.Sleep(Timeout.Infinite);
             }
         }
     }
