@@ -89,8 +89,8 @@ namespace KSoFacosServer
             object[] delta = (object[])Delta;
             object[] nombres = (object[])delta[0];
             object[] columnas = Columnas(ProviderName);
-            foreach (object nombre in nombres.Where(n => !columnas.Contains(n)))
-                throw new FaultException("Columna desconocida en " + ProviderName + ": " + nombre);
+            object desconocida = nombres.FirstOrDefault(n => !columnas.Contains(n));
+            if (desconocida != null) throw new FaultException("Columna desconocida en " + ProviderName + ": " + desconocida);
             string sql = "INSERT OR REPLACE INTO \"" + ProviderName + "\" (\"" + string.Join("\", \"", nombres)
                 + "\") VALUES (" + string.Join(", ", nombres.Select((n, i) => "@p" + (i + 1))) + ")";
             var errores = new List<object>();
