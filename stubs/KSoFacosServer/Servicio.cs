@@ -34,7 +34,7 @@ namespace KSoFacosServer
                     using (var cmd = new SqliteCommand(sql, conexion))
                     {
                         int i = 0;
-                        foreach (object valor in valores ?? new object[0])
+                        foreach (object valor in valores)
                             cmd.Parameters.AddWithValue("@p" + ++i, valor);
                         using (SqliteDataReader lector = cmd.ExecuteReader())
                         {
