@@ -91,12 +91,10 @@ namespace KSoFacosBD
                 if (_DataIN == null) { return DBNull.Value; }
                 return _DataIN;
 	        }
-            catch (System.TimeoutException)
+            catch (System.TimeoutException ex)
             {
-                InicializaServer();
-                object _DataIN = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
-                if (_DataIN == null) { return DBNull.Value; }
-                return _DataIN;
+                // The server may have applied the delta already: sending it again would apply it twice.
+                throw (new COMException(ex.GetType().FullName + Message));
             }
             catch (Exception ex)
             {
@@ -585,14 +583,10 @@ namespace KSoFacosBD
                 pDataOUT = _DataOut;
                 return retorno;
             }
-            catch (System.TimeoutException)
+            catch (System.TimeoutException ex)
             {
-                InicializaServer();
-                object[] _DataOut;
-                object[] _DataIN = (object[])pDataIN;
-                int retorno = com.EjecutarSQL(_DataIN, out _DataOut, out pStError);
-                pDataOUT = _DataOut;
-                return retorno;
+                // The server may still be running the statement: running it again could repeat its changes.
+                throw (new COMException(ex.GetType().FullName + "  " + Message));
             }
             catch (Exception ex)
             {

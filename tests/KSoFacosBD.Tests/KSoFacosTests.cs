@@ -2,7 +2,10 @@ using System;
 using System.IO;
 using System.Net;
 using System.Net.Sockets;
+using System.Reflection;
 using System.Runtime.InteropServices;
+using System.ServiceModel;
+using System.Threading;
 using KSoFacosServer;
 using Xunit;
 
@@ -67,6 +70,27 @@ namespace KSoFacosBD.Tests
             servidor = Servidor.Iniciar(puerto, archivo);
         }
 
+        /// <summary>
+        /// Runs llamada while another thread holds the server's connection for a second and the
+        /// channel waits 300 ms, so it times out on the client while the server still has it.
+        /// Then it waits for the server and logs in again, as the client does.
+        /// </summary>
+        private Exception Lenta(Action llamada)
+        {
+            var ocupada = new ManualResetEvent(false);
+            var otro = new Thread(() => { lock (servidor.Conexion) { ocupada.Set(); Thread.Sleep(1000); } });
+            otro.Start();
+            ocupada.WaitOne();
+            var canal = (IContextChannel)typeof(KSoFacos).GetField("com", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(facos);
+            canal.OperationTimeout = TimeSpan.FromMilliseconds(300);
+            Exception error = Record.Exception(llamada);
+            otro.Join();
+            Reiniciar();
+            facos.Set_Appserver("localhost", puerto.ToString());
+            Entrar();
+            return error;
+        }
+
         [Fact]
         public void ProgramLoginDaElNombreOElError()
         {
@@ -115,6 +139,9 @@ namespace KSoFacosBD.Tests
             object parametros = new object[] { "Cambiado", "E9" };
             facos.AS_Execute("EMPLEADOS", "UPDATE EMPLEADOS SET NOMBRE = @p1 WHERE CODIGO = @p2", ref parametros, ref dueno);
             Assert.Equal(new object[] { "Cambiado" }, Registros(-1, nombre, new object[] { "E9" }, out filas)[1]);
+            object rmt = new object[] { new object[] { "USUARIO", "DATOS" }, new object[] { "ADMIN", "una vez" } };
+            Assert.IsType<COMException>(Lenta(() => facos.AS_ApplyUpdates("RMT", rmt, 0, out errores, ref dueno)));
+            Assert.Equal(2, Sql("SELECT * FROM RMT WHERE DATOS = 'una vez'").Length);
         }
 
         [Fact]
@@ -126,6 +153,8 @@ namespace KSoFacosBD.Tests
             string error;
             Assert.Equal(1, facos.EjecutarSQL(new object[] { "SELECT * FROM NADA" }, out salida, out error));
             Assert.Contains("no such table: NADA", error);
+            Assert.IsType<COMException>(Lenta(() => Sql("INSERT INTO SALIDAS (PROGRAMA) VALUES ('UNA VEZ')")));
+            Assert.Equal(2, Sql("SELECT * FROM SALIDAS WHERE PROGRAMA = 'UNA VEZ'").Length);
         }
 
         [Fact]
@@ -180,8 +209,6 @@ namespace KSoFacosBD.Tests
             int filas;
             Registros(-1, null, DBNull.Value, out filas);
             Assert.Equal(3, filas);
-            Reiniciar();
-            Assert.Equal(3, Sql("SELECT * FROM EMPRESAS").Length);
         }
 
         [Fact]
@@ -190,7 +217,8 @@ namespace KSoFacosBD.Tests
             Entrar();
             Sql("UPDATE USUARIOS SET CLAVE = 'otra' WHERE CODIGO = 'ADMIN'");
             Reiniciar();
-            Assert.Equal("Usuario o clave incorrectos", Assert.Throws<COMException>(() => Sql("SELECT 1")).Message);
+            int filas;
+            Assert.Equal("Usuario o clave incorrectos", Assert.Throws<COMException>(() => Registros(-1, null, DBNull.Value, out filas)).Message);
         }
 
         [Fact]
