@@ -50,12 +50,12 @@ namespace KSoFacosBD
             }
         }
         /// <summary>
-        /// Stores both values for later reconnects and replaces the current channel with a new one.
+        /// Stores both values for later reconnects, aborts the current channel and opens a new one.
         /// Any login made on the previous channel does not carry over.
         /// </summary>
         public void Set_Appserver(string valueA, string valueB)
         {
-
+            if (com != null) ((IClientChannel)com).Abort();
             g_valueA = valueA;
             g_valueB = valueB;
             var serviceWrapper = new ServiceWrapper<IKSoFacosWCF>(valueA, valueB);
