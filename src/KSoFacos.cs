@@ -72,12 +72,12 @@ namespace KSoFacosBD
         {
             try 
 	        {
-                object _DataIN = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
+                object _DataOut = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
 
                 // A null result becomes DBNull.Value so the COM caller receives a Null variant
                 // instead of an empty reference. AS_GetRecords does not do this.
-                if (_DataIN == null) { return DBNull.Value; }
-                return _DataIN;
+                if (_DataOut == null) { return DBNull.Value; }
+                return _DataOut;
 
 	        }
 	        catch (FaultException ex)
@@ -87,9 +87,9 @@ namespace KSoFacosBD
             catch (CommunicationException)
 	        {
                 InicializaServer();
-                object _DataIN = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
-                if (_DataIN == null) { return DBNull.Value; }
-                return _DataIN;
+                object _DataOut = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
+                if (_DataOut == null) { return DBNull.Value; }
+                return _DataOut;
 	        }
             catch (System.TimeoutException ex)
             {
@@ -131,11 +131,11 @@ namespace KSoFacosBD
             try
             {
                  
-                object _DataIN = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref _Params,ref OwnerData);
+                object _DataOut = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref _Params,ref OwnerData);
                 // Params always comes back to the caller as an empty string. Any values the
                 // service writes into _Params are not copied back.
                 Params = "";
-                return _DataIN;
+                return _DataOut;
 
             }
             catch (FaultException ex)
@@ -145,16 +145,16 @@ namespace KSoFacosBD
             catch (CommunicationException)
             {
                 InicializaServer();
-                object _DataIN = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref _Params, ref OwnerData);
+                object _DataOut = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref _Params, ref OwnerData);
                 Params = "";
-                return _DataIN;
+                return _DataOut;
             }
             catch (System.TimeoutException)
             {
                 InicializaServer();
-                object _DataIN = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref _Params, ref OwnerData);
+                object _DataOut = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref _Params, ref OwnerData);
                 Params = "";
-                return _DataIN;
+                return _DataOut;
             }
             catch (Exception ex)
             {
