@@ -244,8 +244,7 @@ namespace KSoFacosBD
         {
             try
             {
-                object _DataIN = com.AS_GetParams(ProviderName, ref OwnerData);
-                return _DataIN;
+                return com.AS_GetParams(ProviderName, ref OwnerData);
             }
             catch (FaultException ex)
             {
@@ -273,8 +272,7 @@ namespace KSoFacosBD
         {
             try
             {
-                object _DataIN = com.AS_RowRequest(ProviderName, Row, RequestType, ref OwnerData);
-                return _DataIN;
+                return com.AS_RowRequest(ProviderName, Row, RequestType, ref OwnerData);
             }
             catch (FaultException ex)
             {
@@ -333,10 +331,9 @@ namespace KSoFacosBD
                 // The payload is stored before the call so InicializaServer can replay the same
                 // login after a reconnect. It is stored even if this login then fails.
                 g_data_in = p_data_in;
-                object[] aux = (object[])p_data_in;
           
                 object[] _DataOut;
-                int retorno = com.ProgramLogin(aux, out _DataOut, out p_txtError);
+                int retorno = com.ProgramLogin((object[])p_data_in, out _DataOut, out p_txtError);
                 p_data_out = _DataOut;
                 return retorno;
             	}
@@ -503,9 +500,7 @@ namespace KSoFacosBD
 
             try
             {
-                object[] aux = (object[])pDataIN;
-                int retorno = com.GenerarRMT(aux);
-                return retorno;
+                return com.GenerarRMT((object[])pDataIN);
 
             }
             catch (FaultException ex)
@@ -533,8 +528,7 @@ namespace KSoFacosBD
 
             try
             {
-                object[] aux = (object[])pDataIN;
-                com.AsignaEmpresa(aux);
+                com.AsignaEmpresa((object[])pDataIN);
 
             }
             catch (FaultException ex)
